@@ -1,0 +1,127 @@
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.IO;
+using HtmlAgilityPack;
+using CSSParser;
+using import_questions_c.util;
+using import_questions_c.exception;
+
+namespace import_questions_c.http
+{
+	public class UploadFile
+	{
+		/// <summary>
+		/// One shared HttpClient for all calls, so any cookies set by login() are sent with later
+		/// uploads.
+		/// </summary>
+		static HttpClient client = new HttpClient();
+		private static Logger logger = LogManager.GetCurrentClassLogger();
+
+		public static void login()
+		{
+			var content = new FormUrlEncodedContent(new Dictionary<string, string>() {
+                { "username", UdpClientHelper.udpInfoVO.username },
+                { "password", UdpClientHelper.udpInfoVO.password }
+            });
+
+            // The default login URL is the domain with the query text appended; the two user-type
+            // flags replace it with their own auth URLs, checked in this order.
+            String url = UdpClientHelper.udpInfoVO.rzPTDomain + "loginFrom=solrevex_clent";
+			if ("True".Equals(UdpClientHelper.udpInfoVO.isIxretorYonghu)) {
+				url = UdpClientHelper.udpInfoVO.ixreTorAuthUrl;
+			} else if ("True".Equals(UdpClientHelper.udpInfoVO.isSyberioYonghu)) {
+				url = UdpClientHelper.udpInfoVO.syberioAuthUrl;
+			}
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+			content.Headers.Add("X-Auth-Source", "UP");
+			// Blocks on .Result; called on the UI thread this can deadlock where a synchronization
+			// context is present. The login response is only logged, never checked.
+			string result = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+			logger.Info("UploadFile login result    " + result);
+		}
+
+		public static string uploadMultipart(String url, String filePath)
+		{
+			using (var content = new MultipartFormDataContent())
+			{
+				var filecontent = new ByteArrayContent(File.ReadAllBytes(filePath));
+				filecontent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { FileName = Path.GetFileName(filePath), Name = "file" };
+				filecontent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+				content.Add(filecontent);
+				// The whole file is read into memory before posting, and the response body is
+				// returned whatever the HTTP status.
+				string result = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+				return result;
+			}
+		}
+
+		public static string uploadMultipart(String url, Stream contentStream, String fileName)
+		{
+			using (var content = new MultipartFormDataContent())
+			{
+				// The caller keeps ownership of the stream, which is read from its current
+				// position.
+				var filecontent = new StreamContent(contentStream);
+				filecontent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { FileName = fileName, Name = "file" };
+				filecontent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+				content.Add(filecontent);
+				string result = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+				return result;
+			}
+		}
+
+		public static String HttpPost(string Url, string postDataStr)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
+			request.ContentType = "application/json; charset=utf-8";
+			request.Method = "POST";
+			using (var streamWriter = new StreamWriter(request.GetRequestStream()))
+			{
+				streamWriter.Write(postDataStr);
+				streamWriter.Flush();
+			}
+
+			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+			using (var streamReader = new StreamReader(response.GetResponseStream()))
+			{
+				var result = streamReader.ReadToEnd();
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Returns false on any error, so callers can't tell a network failure from a file error; a
+		/// partial file may be left on disk.
+		/// </summary>
+		public static bool DownloadFile(string URL, string filename)
+		{
+			try
+			{
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
+				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+				Stream st = response.GetResponseStream();
+				Stream so = new FileStream(filename, FileMode.Create);
+				byte[] by = new byte[1024];
+				int osize = st.Read(by, 0, (int)by.Length);
+				while (osize > 0)
+				{
+					so.Write(by, 0, osize);
+					osize = st.Read(by, 0, (int)by.Length);
+				}
+				so.Close();
+				st.Close();
+				response.Close();
+				request.Abort();
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+	}
+}

@@ -1,0 +1,371 @@
+using EO.WebBrowser;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Timers;
+using System.Windows.Forms;
+using Timer = System.Timers.Timer;
+
+namespace FenneNex.main
+{
+    public class VstoStarter
+    {
+        //导入试题参数
+        static string PARAMS = string.Empty;
+        static bool hasActive = false;
+        static bool isEdited = false;
+
+        static long preTime = 0;
+        static long VSTOActivedTime = 0;
+
+        // 题库试题管理URL
+        public static string TkstglUrl = string.Empty;
+        // 题库试题VSTO URL
+        public static string TkVstoUrl = string.Empty;
+        // 图片绑定Oss数据Form
+        public static string OssDownloadDomain = string.Empty;
+        // 图片绑定Oss文件add-dbwjk.css下载路径
+        public static string CssFontFilePath = string.Empty;
+        // 认证平台URL
+        public static string AuthUrl = string.Empty;
+        // 第二认证平台URL
+        public static string IxreTorAuthUrl = string.Empty;
+        // 第三认证平台URL
+        public static string SyberioAuthUrl = string.Empty;
+
+        //当前成功导入的试卷Id
+        static long currentPaperId = 0;
+
+        //用户信息文件
+        static string userInfoFile = Path.Combine(Path.GetTempPath(), "QuestionBankClientUser.json");
+
+        static Thread thrReceive = null;
+        static WebView _webView = null;
+        static MessageInfo messageInfo = null;
+
+        public static void registerJSExtension(WebView webView)
+        {
+            _webView = webView;
+            initRefreshViewHeartBeat();
+
+            webView.RegisterJSExtensionFunction("originalImportQuestions", (sender, _event) =>
+            {
+                isEdited = false;
+                if (hasActive)
+                {
+                    MessageBox.Show("您正在进行导入或者编辑试题操作。");
+                    return;
+                }
+                if (preTime == 0)
+                {
+                    DateTime dt = DateTime.UtcNow;
+                    preTime = dt.ToFileTimeUtc();
+                }
+                else
+                {
+                    long localTime = DateTime.UtcNow.ToFileTimeUtc();
+                    long seconds = (localTime - preTime) / 10000000;
+                    bool hasSingleUser = (seconds >= 6);
+                    if (!hasSingleUser)
+                    {
+                        return;
+                    }
+                    preTime = localTime;
+                }
+
+                //"{"paperId":104, "numberClientId":1, "authType":2, "userId":1, "clientType":2, "bankType":1, "drawType":2, "hashCode":"abcd1234"}"  
+                PARAMS = (String)(((object[])_event.Arguments)[0]);
+                Timer heartbeatTimer = new Timer(500);
+                heartbeatTimer.Elapsed += new ElapsedEventHandler(OriginalImportHeartbeat);
+                heartbeatTimer.AutoReset = false;
+                heartbeatTimer.Enabled = true;
+
+            });
+
+            webView.RegisterJSExtensionFunction("editSingleQuestions", (sender, _event) =>
+            {
+                isEdited = true;
+                if (hasActive)
+                {
+                    MessageBox.Show("您正在进行导入或者编辑试题操作。");
+                    return;
+                }
+                if (preTime == 0)
+                {
+                    DateTime dt = DateTime.UtcNow;
+                    preTime = dt.ToFileTimeUtc();
+                }
+                else
+                {
+                    long localTime = DateTime.UtcNow.ToFileTimeUtc();
+                    long seconds = (localTime - preTime) / 10000000;
+                    bool hasSingleUser = (seconds >= 6);
+                    if (!hasSingleUser)
+                    {
+                        return;
+                    }
+                    preTime = localTime;
+                }
+
+                PARAMS = (String)(((object[])_event.Arguments)[0]);
+                Timer heartbeatTimer = new Timer(500);
+                heartbeatTimer.Elapsed += new ElapsedEventHandler(EditSingleHeartbeat);
+                heartbeatTimer.AutoReset = false;
+                heartbeatTimer.Enabled = true;
+            });
+
+            webView.RegisterJSExtensionFunction("runingInC", (sender, e) => { });
+
+            webView.RegisterJSExtensionFunction("preRetryAsync", (sender, e) =>
+            {
+                OnImportQuestion(PARAMS);
+            });
+        }
+
+        private static void OriginalImportHeartbeat(Object source, ElapsedEventArgs e)
+        {
+            bool vstoActived = hasActive;
+            if (!vstoActived)
+            {
+                _webView.EvalScript("window.preRetryAsync();");
+            }
+        }
+
+        private static void EditSingleHeartbeat(Object source, ElapsedEventArgs e)
+        {
+            bool vstoActived = hasActive;
+            if (!vstoActived)
+            {
+                OnEditQuestion(PARAMS);
+            }
+        }
+
+        private static void OnImportQuestion(string _params)
+        {
+            var j = new { paperId = 0, numberClientId = 0, authType = 0, userId = 0, clientType = 0 };
+            j = JsonConvert.DeserializeAnonymousType(_params, j);
+            _params = ToWordArgument(_params);
+            currentPaperId = j.paperId;
+
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "word文件|*.docx;*.doc|All files(*.*)|*.*";
+            openFileDialog.RestoreDirectory = true;
+            openFileDialog.FilterIndex = 1;
+
+            if (openFileDialog.ShowDialog() == DialogResult.OK)
+            {
+                string selectedFile = openFileDialog.FileName;
+
+                Process process = new Process();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = "WINWORD.EXE";
+                startInfo.Arguments = string.Format("/XX  /{0}  \"{1}\"", _params, selectedFile);
+                process.StartInfo = startInfo;
+                process.Start();
+            }
+            else
+            {
+                preTime = 0;
+            }
+        }
+
+        private static void OnEditQuestion(string _params)
+        {
+            var j = new { docUrl = string.Empty };
+            string tmp = _params;
+            j = JsonConvert.DeserializeAnonymousType(tmp, j);
+
+            string dirPath = Path.Combine(Path.GetTempPath(), "import_questions_temp_document");
+            if (!Directory.Exists(dirPath))
+            {
+                Directory.CreateDirectory(dirPath);
+            }
+            string filePath = Path.Combine(dirPath, "document.docx");
+
+            bool isSuc = DownloadFile(j.docUrl, filePath);
+            if (isSuc)
+            {
+                var jt = new { singleQueId = 0, questionBankCmdId = 0, serverCmdVersion = 0, paperId = 0, batchQuestionBankQuestionCmdId = string.Empty, paperRecordId = 0, questionBankId = 0, groupId = 0, topicId = 0, subTopicId = 0, paperType = string.Empty, stemType = string.Empty, hashCode = string.Empty };
+                jt = JsonConvert.DeserializeAnonymousType(tmp, jt);
+                tmp = JsonConvert.SerializeObject(jt);
+
+                if (jt.paperType == "test")
+                {
+                    tmp = tmp.Replace(",\"paperType\":\"test\",", ",\"paperType\":2,");
+                }
+                else
+                {
+                    tmp = tmp.Replace(",\"paperType\":null,", ",\"paperType\":1,");
+                }
+
+                tmp = ToWordArgument(tmp);
+
+                Process process = new Process();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
+                startInfo.FileName = "WINWORD.EXE";
+                startInfo.Arguments = string.Format("/XX  /{0}  \"{1}\"", tmp, filePath);
+                process.StartInfo = startInfo;
+                process.Start();
+            }
+        }
+
+        private static string ToWordArgument(string json)
+        {
+            JToken token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            string compact = JsonConvert.SerializeObject(token, Formatting.None, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml });
+            return compact.Replace(" ", "\\u0020").Replace("\"", "'");
+        }
+
+        private static bool DownloadFile(string URL, string filename)
+        {
+            try
+            {
+                HttpWebRequest Myrq = (HttpWebRequest)WebRequest.Create(URL);
+                HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse();
+                Stream st = myrp.GetResponseStream();
+                Stream so = new FileStream(filename, FileMode.Create);
+                byte[] by = new byte[1024];
+                int osize = st.Read(by, 0, (int)by.Length);
+                while (osize > 0)
+                {
+                    so.Write(by, 0, osize);
+                    osize = st.Read(by, 0, (int)by.Length);
+                }
+                so.Close();
+                st.Close();
+                myrp.Close();
+                Myrq.Abort();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+        }
+
+        static UdpClient udpcSend, udpcRecv;
+        public static void initRecv()
+        {
+            IPEndPoint localIpep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 8888);
+            udpcRecv = new UdpClient(localIpep);
+
+            //主线程继续要做的事
+            thrReceive = new Thread(new ParameterizedThreadStart(ClientReceiveMessage));
+            thrReceive.Start();
+        }
+
+        private static void initRefreshViewHeartBeat()
+        {
+            Timer refreshViewHeartbeatTimer = new Timer(500);
+            refreshViewHeartbeatTimer.AutoReset = true;
+            refreshViewHeartbeatTimer.Enabled = true;
+            refreshViewHeartbeatTimer.Elapsed += new ElapsedEventHandler(RefreshViewHeartbeat);
+        }
+
+        private static void RefreshViewHeartbeat(Object source, ElapsedEventArgs e)
+        {
+            long localTime = DateTime.UtcNow.ToFileTimeUtc();
+            long seconds = (localTime - VSTOActivedTime) / 10000000;
+
+            if (VSTOActivedTime != 0 && seconds > 1)
+            {
+                hasActive = false;
+                if (isEdited)
+                {
+                    _webView.EvalScript("window.questionEdited();");
+                }
+                else
+                {
+                    messageInfo.paperId = currentPaperId;
+                    string _params = JsonConvert.SerializeObject(messageInfo);
+                    _webView.EvalScript("window.wordImportFinish(" + _params + ");");
+                }
+                VSTOActivedTime = 0;
+            }
+        }
+
+        public static void SendMassage(string message)
+        {
+            byte[] buffer = Encoding.Unicode.GetBytes(message);
+
+            //指定发送端的地址
+            IPEndPoint localIpep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 6666);
+            udpcSend = new UdpClient(localIpep);
+
+            //指定数据发往的网络地址
+            IPEndPoint remoteIpep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 5555);
+            udpcSend.Send(buffer, buffer.Length, remoteIpep);
+            udpcSend.Close();
+        }
+
+        static void ClientReceiveMessage(object obj)
+        {
+            IPEndPoint localIpep = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 9999);
+            try
+            {
+                while (true)
+                {
+                    byte[] buffer = udpcRecv.Receive(ref localIpep);
+                    string message = Encoding.Unicode.GetString(buffer, 0, buffer.Length);
+                    messageInfo = JsonConvert.DeserializeObject<MessageInfo>(message);
+
+                    switch (messageInfo.type)
+                    {
+                        case "VSTOActived":
+                            {
+                                hasActive = true;
+                                DateTime dt = DateTime.UtcNow;
+                                VSTOActivedTime = dt.ToFileTimeUtc();
+                                break;
+                            }
+                        case "ObtainLoginUser":
+                            {
+                                if (!File.Exists(userInfoFile))
+                                {
+                                    return;
+                                }
+                                string info = File.ReadAllText(userInfoFile, Encoding.UTF8);
+                                Dictionary<string, string> obj2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(info);
+                                obj2.Add("uploadFileUrl", TkstglUrl + "/questionbankquestion/upload");
+                                obj2.Add("tkVstoDomain", TkVstoUrl);
+                                obj2.Add("rzPTDomain", AuthUrl);
+                                obj2.Add("ixreTorAuthUrl", IxreTorAuthUrl);
+                                obj2.Add("syberioAuthUrl", SyberioAuthUrl);
+                                obj2.Add("ossDownloadDomain", TkstglUrl + "/questionbankquestions/download");
+                                obj2.Add("cssFontFilePath", CssFontFilePath);
+                                obj2.Add("currentDirectory", Path.Combine(Environment.CurrentDirectory, "ref"));
+                                SendMassage(JsonConvert.SerializeObject(obj2));
+                                break;
+                            }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        public static void destroy()
+        {
+            if (thrReceive != null) thrReceive.Abort();
+            if (udpcRecv != null) udpcRecv.Close();
+        }
+    }
+
+    public class MessageInfo
+    {
+        public String type;
+
+        public String batchQuestionBankQuestionCmdId;
+
+        public long paperId;
+    }
+}
