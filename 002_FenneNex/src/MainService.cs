@@ -39,6 +39,14 @@ namespace FenneNex
             mainModel.HomePage = appConfig.FenneNexUrl;
             mainModel.TitleBarSource = classList;
             this.webView = webView;
+            main.VstoStarter.TkstglUrl = appConfig.TkstglUrl;
+            main.VstoStarter.TkVstoUrl = appConfig.TkVstoUrl;
+            main.VstoStarter.OssDownloadDomain = appConfig.OssDownloadDomain;
+            main.VstoStarter.CssFontFilePath = appConfig.CssFontFilePath;
+            main.VstoStarter.AuthUrl = appConfig.AuthUrl;
+            main.VstoStarter.IxreTorAuthUrl = appConfig.OAuthUrl;
+            main.VstoStarter.SyberioAuthUrl = appConfig.SyberioOAuthUrl;
+            main.VstoStarter.registerJSExtension(webView);
         }
         
         EO.WebBrowser.WebView webView;

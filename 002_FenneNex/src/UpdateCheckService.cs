@@ -1,4 +1,3 @@
-using FenneNex.Common;
 using System;
 using System.Diagnostics;
 using System.IO;

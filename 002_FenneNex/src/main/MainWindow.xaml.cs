@@ -25,8 +25,8 @@ namespace FenneNex
             InitializeComponent();
 
             MEFContainer.Inject(this);
+            mainService.Init(ExecuteScript, this.g_WebView2.WebView);
             Init();
-            mainService.Init(ExecuteScript, webView);
         }
 
         private void Init()
