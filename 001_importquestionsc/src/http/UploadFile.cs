@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.IO;
 using HtmlAgilityPack;
-using CSSParser;
 using import_questions_c.util;
 using import_questions_c.exception;
 
