@@ -19,8 +19,6 @@ public class CuttingWordDocumentTests
     public CuttingWordDocumentTests()
     {
         TestServer.Ensure();
-        Directory.CreateDirectory(Path.Combine(TestServer.Storage, "paper", "static"));
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "link.png"), Path.Combine(TestServer.Storage, "paper", "static", "link.png"), true);
         UdpClientHelper.udpInfoVO.uploadFileUrl = "http://localhost:18080/questionbankquestion/upload";
         UdpClientHelper.udpInfoVO.ossDownloadDomain = "http://localhost:18080/questionbankquestions/download";
         var document = new Microsoft.Office.Tools.Word.Document(Open(Paper));
@@ -65,7 +63,7 @@ public class CuttingWordDocumentTests
             using (var bytes = new MemoryStream())
             {
                 image.CopyTo(bytes);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(TestServer.Storage, "paper", "static", "link.png")), bytes.ToArray());
+                Assert.Equal(File.ReadAllBytes(TestServer.LinkedPicture), bytes.ToArray());
             }
         }
         PaperQuestion first = root.children[0], second = root.children[1];

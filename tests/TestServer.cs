@@ -11,7 +11,14 @@ using Xunit;
 public static class TestServer
 {
     public static readonly string Storage = Path.Combine(Path.GetTempPath(), "questionbank-test-" + Guid.NewGuid().ToString("N"));
-    private static readonly Lazy<QuestionBankServer> server = new Lazy<QuestionBankServer>(() => QuestionBankServer.Start(18080, Storage));
+    /// <summary>The paper's linked picture, as the server serves it.</summary>
+    public static readonly string LinkedPicture = Path.Combine(Storage, "paper", "static", "link.png");
+    private static readonly Lazy<QuestionBankServer> server = new Lazy<QuestionBankServer>(() =>
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(LinkedPicture));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "link.png"), LinkedPicture);
+        return QuestionBankServer.Start(18080, Storage);
+    });
 
     public static void Ensure()
     {

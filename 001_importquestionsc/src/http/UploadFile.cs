@@ -30,9 +30,9 @@ namespace import_questions_c.http
             // The default login URL is the domain with the query text appended; the two user-type
             // flags replace it with their own auth URLs, checked in this order.
             String url = UdpClientHelper.udpInfoVO.rzPTDomain + "loginFrom=solrevex_clent";
-			if ("True".Equals(UdpClientHelper.udpInfoVO.isIxretorYonghu)) {
+			if ("True".Equals(UdpClientHelper.udpInfoVO.isIxretorYonghu, StringComparison.OrdinalIgnoreCase)) {
 				url = UdpClientHelper.udpInfoVO.ixreTorAuthUrl;
-			} else if ("True".Equals(UdpClientHelper.udpInfoVO.isSyberioYonghu)) {
+			} else if ("True".Equals(UdpClientHelper.udpInfoVO.isSyberioYonghu, StringComparison.OrdinalIgnoreCase)) {
 				url = UdpClientHelper.udpInfoVO.syberioAuthUrl;
 			}
             content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
