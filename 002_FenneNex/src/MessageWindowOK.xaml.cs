@@ -12,16 +12,16 @@ namespace FenneNex
     {
         private MessageModel messageModel { get; set; }
         /// <summary>
-        /// The message is set after DataContext is assigned, so the binding sees the change only if
-        /// MessageModel raises change notification.
+        /// The message is set before DataContext is assigned, since MessageModel raises no change
+        /// notification.
         /// </summary>
         public MessageWindowOK(string message)
         {
             messageModel = new MessageModel();
             InitializeComponent();
             ResizeWindow();
-            this.DataContext = messageModel;
             messageModel.message = message;
+            this.DataContext = messageModel;
         }
         private void ResizeWindow()
         {

@@ -19,8 +19,8 @@ namespace FenneNex
             messageModel = new MessageModel();
             InitializeComponent();
             ResizeWindow();
-            this.DataContext = messageModel;
             messageModel.message = message;
+            this.DataContext = messageModel;
 
             // Fires every 1000 ms on a thread-pool thread, not the UI thread; with AutoReset the
             // count reaches 5 after about five seconds.
