@@ -366,7 +366,7 @@ namespace Aspose.Words
                 {
                     from.CopyTo(to);
                 }
-                html.Append("<img src=\"" + args.ImageFileName + "\" alt=\"" + WebUtility.HtmlEncode(new Shape { element = e }.AlternativeText) + "\" />");
+                html.Append("<img src=\"" + args.ImageFileName + "\" alt=\"" + WebUtility.HtmlEncode(((Shape)Of(this, e)).AlternativeText) + "\" />");
                 return;
             }
             string tag = e is W.Paragraph ? "p" : e is W.Table ? "table" : e is W.TableRow ? "tr" : e is W.TableCell ? "td" : null;

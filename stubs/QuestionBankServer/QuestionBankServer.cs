@@ -37,23 +37,12 @@ public class QuestionBankServer
         listener.Start();
     }
 
-    public void Stop()
-    {
-        listener.Close();
-    }
-
     private void Listen()
     {
-        try
+        while (true)
         {
-            while (true)
-            {
-                HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-        catch (Exception) when (!listener.IsListening)
-        {
+            HttpListenerContext context = listener.GetContext();
+            ThreadPool.QueueUserWorkItem(_ => Handle(context));
         }
     }
 
