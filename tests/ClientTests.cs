@@ -24,7 +24,6 @@ public class EOBrowserTests
         foreach (string url in new[] { appConfig.AuthUrl, appConfig.OAuthUrl, appConfig.SyberioOAuthUrl })
         {
             EOResponse response = eoBrowser.Post(url, parameters, 1);
-            System.IO.File.AppendAllText("/tmp/dbg.txt", url + " => " + response.Status + " " + response.Content + "\n");
             Assert.Equal(200, response.Status);
             Assert.Equal("张老师", (string)JObject.Parse(response.Content)["username"]);
             Assert.Equal("UP", (string)JObject.Parse(response.Content)["authSource"]);
@@ -36,7 +35,6 @@ public class EOBrowserTests
     public void GetGivesTheServersStatusAndBodyAndGetAsJsonParsesOnly200()
     {
         EOResponse home = eoBrowser.Get(appConfig.FenneNexUrl);
-        System.IO.File.AppendAllText("/tmp/dbg.txt", appConfig.FenneNexUrl + " => " + home.Status + " " + home.Content + "\n");
         Assert.Equal(200, home.Status);
         Assert.Contains("题库", home.Content);
         Assert.Equal(404, eoBrowser.Get(appConfig.FenneNexUrl + "missing").Status);
@@ -110,5 +108,20 @@ public class MainServiceTests
         output = TestServer.WaitForConsole(() => mainService.uploadLargeFile(webView, file + ".missing", "lesson.mp4", 1), "clientFailToast");
         Assert.Contains("window.closeUploadLargeFile(\"\");", output);
         Assert.Contains("window.clientFailToast();", output);
+    }
+}
+
+public class UpdateCheckServiceTests
+{
+    [Fact]
+    public void TheServersVersionFileMatchesThisVersionSoNoUpdateStarts()
+    {
+        TestServer.Ensure();
+        var container = new CompositionContainer(new TypeCatalog(typeof(UpdateCheckService), typeof(AppConfig)));
+        var service = container.GetExportedValue<UpdateCheckService>();
+        var getVersionInfo = typeof(UpdateCheckService).GetMethod("GetVersionInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var versionInfo = (VersionInfo)getVersionInfo.Invoke(service, null);
+        Assert.Equal(new AppConfig().Version, versionInfo.Version);
+        Assert.EndsWith(".exe", versionInfo.DownloadFile);
     }
 }
