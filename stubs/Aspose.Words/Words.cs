@@ -353,7 +353,8 @@ namespace Aspose.Words
             }
             else if (e is W.Drawing)
             {
-                A.Blip blip = e.Descendants<A.Blip>().FirstOrDefault();
+                Shape shape = (Shape)Of(this, e);
+                A.Blip blip = shape.Blip;
                 if (blip?.Embed == null)
                 {
                     return;
@@ -366,7 +367,7 @@ namespace Aspose.Words
                 {
                     from.CopyTo(to);
                 }
-                html.Append("<img src=\"" + args.ImageFileName + "\" alt=\"" + WebUtility.HtmlEncode(((Shape)Of(this, e)).AlternativeText) + "\" />");
+                html.Append("<img src=\"" + args.ImageFileName + "\" alt=\"" + WebUtility.HtmlEncode(shape.AlternativeText) + "\" />");
                 return;
             }
             string tag = e is W.Paragraph ? "p" : e is W.Table ? "table" : e is W.TableRow ? "tr" : e is W.TableCell ? "td" : null;
