@@ -2,6 +2,10 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using FenneNex;
 using FenneNex.main;
 using import_questions_c.http;
@@ -46,6 +50,42 @@ public class AddInStartTests
         finally
         {
             VstoStarter.destroy();
+        }
+    }
+
+    [Fact]
+    public void TheClientsBridgeGoesOnAnsweringAfterAMessageItCannotServe()
+    {
+        string userFile = Path.Combine(Path.GetTempPath(), "QuestionBankClientUser.json");
+        File.Delete(userFile);
+        VstoStarter.initRecv();
+        try
+        {
+            using (UdpClient word = new UdpClient(new IPEndPoint(IPAddress.Loopback, 5555)))
+            {
+                word.Client.ReceiveTimeout = 5000;
+                // asked before anyone has logged in, then a message that is no JSON
+                SendToClient("{\"type\":\"ObtainLoginUser\"}");
+                SendToClient("no json");
+                Thread.Sleep(500);
+                File.WriteAllText(userFile, "{\"username\":\"张老师\"}");
+                SendToClient("{\"type\":\"ObtainLoginUser\"}");
+                IPEndPoint client = null;
+                Assert.Contains("\"username\":\"张老师\"", Encoding.Unicode.GetString(word.Receive(ref client)));
+            }
+        }
+        finally
+        {
+            VstoStarter.destroy();
+        }
+    }
+
+    private static void SendToClient(string message)
+    {
+        byte[] buffer = Encoding.Unicode.GetBytes(message);
+        using (UdpClient sender = new UdpClient())
+        {
+            sender.Send(buffer, buffer.Length, new IPEndPoint(IPAddress.Loopback, 8888));
         }
     }
 

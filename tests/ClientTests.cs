@@ -108,6 +108,20 @@ public class MainServiceTests
         output = TestServer.WaitForConsole(() => mainService.uploadLargeFile(webView, file + ".missing", "lesson.mp4", 1), "clientFailToast");
         Assert.Contains("window.closeUploadLargeFile(\"\");", output);
         Assert.Contains("window.clientFailToast();", output);
+
+        // the STS server can't be reached: the page is told at once, and shows no progress
+        System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+        System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://localhost:1");
+        try
+        {
+            output = TestServer.WaitForConsole(() => mainService.uploadLargeFile(webView, file, "lesson.mp4", 1), "clientFailToast");
+        }
+        finally
+        {
+            System.Net.WebRequest.DefaultWebProxy = proxy;
+        }
+        Assert.Contains("window.clientFailToast();", output);
+        Assert.DoesNotContain("updateProgressPercentage", output);
     }
 }
 

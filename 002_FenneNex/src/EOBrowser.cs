@@ -85,7 +85,7 @@ namespace FenneNex
         {
             webView.RequestPermissions += (sender, e) =>
             {
-                e.Allow();
+                e.Deny();
             };
             //改变过右键菜单栏
             webView.BeforeContextMenu += (sender, e) =>
@@ -156,11 +156,11 @@ namespace FenneNex
         
         private static void StaticInit()
         {
-            EO.WebBrowser.Runtime.RemoteDebugPort = 2286;
+            EO.WebBrowser.Runtime.RemoteDebugPort = 0;
             
             BrowserOptions options = new BrowserOptions();
             options.AllowJavaScriptCloseWindow = true;
-            options.EnableWebSecurity = false;
+            options.EnableWebSecurity = true;
             options.AllowPlugins = true;
             EO.Base.Runtime.EnableEOWP = true;
             EO.WebBrowser.Runtime.SetDefaultBrowserOptions(options);
@@ -168,7 +168,7 @@ namespace FenneNex
 
             //pepflashplayer32_27_0_0_183.dll
 
-            string exeFullPath = System.Environment.CurrentDirectory;
+            string exeFullPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
             string fileFlashplayerNm = exeFullPath + "\\pepflashplayer32_27_0_0_183.dll";
             string strFlashplayerNm = "\"" + fileFlashplayerNm + "\"";
             String flashStr = "--ppapi-flash-version=27.0.0.183 --ppapi-flash-path=" + strFlashplayerNm;

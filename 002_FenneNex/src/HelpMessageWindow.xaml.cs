@@ -16,7 +16,7 @@ namespace FenneNex
         {
             InitializeComponent();
             EOBrowser.InitCommonEvent(this.webView, "", 1);
-            string directory = Environment.CurrentDirectory;    
+            string directory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');    
             this.webView.Url = "file://" + directory + "//h5//help//stsj-worddtbz.html";
             ResizeWindow();
         }
@@ -33,7 +33,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

@@ -10,7 +10,19 @@ namespace FenneNex
         /// <summary>
         /// 消息内容
         /// </summary>
-        public string message { get; set; }
+        string _message;
+        public string message
+        {
+            get { return _message; }
+            set
+            {
+                _message = value;
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("message"));
+                }
+            }
+        }
 
         /// <summary>
         /// 属性改变事件

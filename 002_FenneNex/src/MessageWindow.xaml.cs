@@ -29,7 +29,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

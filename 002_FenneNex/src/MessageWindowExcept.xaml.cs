@@ -27,7 +27,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

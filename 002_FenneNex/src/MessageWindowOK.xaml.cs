@@ -12,16 +12,16 @@ namespace FenneNex
     {
         private MessageModel messageModel { get; set; }
         /// <summary>
-        /// The message is set before DataContext is assigned, since MessageModel raises no change
-        /// notification.
+        /// The message is set after DataContext is assigned, so the binding sees the change only if
+        /// MessageModel raises change notification.
         /// </summary>
         public MessageWindowOK(string message)
         {
             messageModel = new MessageModel();
             InitializeComponent();
             ResizeWindow();
-            messageModel.message = message;
             this.DataContext = messageModel;
+            messageModel.message = message;
         }
         private void ResizeWindow()
         {
@@ -32,8 +32,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                // Moves the main window, not this dialog.
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

@@ -31,7 +31,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

@@ -19,8 +19,8 @@ namespace FenneNex
             messageModel = new MessageModel();
             InitializeComponent();
             ResizeWindow();
-            messageModel.message = message;
             this.DataContext = messageModel;
+            messageModel.message = message;
 
             // Fires every 1000 ms on a thread-pool thread, not the UI thread; with AutoReset the
             // count reaches 5 after about five seconds.
@@ -57,8 +57,7 @@ namespace FenneNex
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                // Drags the application's main window, not this dialog.
-                Application.Current.MainWindow.DragMove();
+                DragMove();
             }
         }
 

@@ -237,7 +237,7 @@ namespace EO.WebBrowser
 
     public class RequestPermissionEventArgs : EventArgs
     {
-        public void Allow()
+        public void Deny()
         {
         }
     }

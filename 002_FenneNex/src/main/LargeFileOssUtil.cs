@@ -69,7 +69,7 @@ namespace FenneNex.main
             {
                 String keyRet = "";
                 //获取sts信息
-                EOResponse response = eoBrowser.Get("http://sts.questionbank.example/wj-db-mst/mst/vod/sts?fileName=" + fileName);
+                EOResponse response = eoBrowser.Get("http://sts.questionbank.example/wj-db-mst/mst/vod/sts?fileName=" + Uri.EscapeDataString(fileName));
                 JObject feed = JObject.Parse(response.Content);
 
                 String bucketName = (String)feed["bucketName"];
@@ -131,15 +131,16 @@ namespace FenneNex.main
                     }
                 });
 
+                //VSTO点击上传按钮后，启动计时器
+                processTimer.Enabled = true;
                 mmt.Start();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Ex with error info: {0}", ex.Message);
+                webview.EvalScript("window.closeUploadLargeFile(\"\");");
+                webview.EvalScript("window.clientFailToast();");
             }
-
-            //VSTO点击上传按钮后，启动计时器
-            processTimer.Enabled = true;
             return null;
         }
     }

@@ -57,12 +57,12 @@ namespace FenneNex.main
 
             webView.RegisterJSExtensionFunction("originalImportQuestions", (sender, _event) =>
             {
-                isEdited = false;
                 if (hasActive)
                 {
                     MessageBox.Show("您正在进行导入或者编辑试题操作。");
                     return;
                 }
+                isEdited = false;
                 if (preTime == 0)
                 {
                     DateTime dt = DateTime.UtcNow;
@@ -91,12 +91,12 @@ namespace FenneNex.main
 
             webView.RegisterJSExtensionFunction("editSingleQuestions", (sender, _event) =>
             {
-                isEdited = true;
                 if (hasActive)
                 {
                     MessageBox.Show("您正在进行导入或者编辑试题操作。");
                     return;
                 }
+                isEdited = true;
                 if (preTime == 0)
                 {
                     DateTime dt = DateTime.UtcNow;
@@ -228,19 +228,21 @@ namespace FenneNex.main
             try
             {
                 HttpWebRequest Myrq = (HttpWebRequest)WebRequest.Create(URL);
-                HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse();
-                Stream st = myrp.GetResponseStream();
-                Stream so = new FileStream(filename, FileMode.Create);
-                byte[] by = new byte[1024];
-                int osize = st.Read(by, 0, (int)by.Length);
-                while (osize > 0)
+                using (HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse())
+                using (Stream st = myrp.GetResponseStream())
+                using (Stream so = new FileStream(filename, FileMode.Create))
                 {
-                    so.Write(by, 0, osize);
-                    osize = st.Read(by, 0, (int)by.Length);
+                    byte[] by = new byte[1024];
+                    int osize = st.Read(by, 0, (int)by.Length);
+                    while (osize > 0)
+                    {
+                        so.Write(by, 0, osize);
+                        osize = st.Read(by, 0, (int)by.Length);
+                    }
+                    so.Close();
+                    st.Close();
+                    myrp.Close();
                 }
-                so.Close();
-                st.Close();
-                myrp.Close();
                 Myrq.Abort();
                 return true;
             }
@@ -313,37 +315,44 @@ namespace FenneNex.main
                 while (true)
                 {
                     byte[] buffer = udpcRecv.Receive(ref localIpep);
-                    string message = Encoding.Unicode.GetString(buffer, 0, buffer.Length);
-                    messageInfo = JsonConvert.DeserializeObject<MessageInfo>(message);
-
-                    switch (messageInfo.type)
+                    // 一条消息处理失败只丢弃这条消息, 接收线程继续
+                    try
                     {
-                        case "VSTOActived":
-                            {
-                                hasActive = true;
-                                DateTime dt = DateTime.UtcNow;
-                                VSTOActivedTime = dt.ToFileTimeUtc();
-                                break;
-                            }
-                        case "ObtainLoginUser":
-                            {
-                                if (!File.Exists(userInfoFile))
+                        string message = Encoding.Unicode.GetString(buffer, 0, buffer.Length);
+                        messageInfo = JsonConvert.DeserializeObject<MessageInfo>(message);
+
+                        switch (messageInfo.type)
+                        {
+                            case "VSTOActived":
                                 {
-                                    return;
+                                    hasActive = true;
+                                    DateTime dt = DateTime.UtcNow;
+                                    VSTOActivedTime = dt.ToFileTimeUtc();
+                                    break;
                                 }
-                                string info = File.ReadAllText(userInfoFile, Encoding.UTF8);
-                                Dictionary<string, string> obj2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(info);
-                                obj2.Add("uploadFileUrl", TkstglUrl + "/questionbankquestion/upload");
-                                obj2.Add("tkVstoDomain", TkVstoUrl);
-                                obj2.Add("rzPTDomain", AuthUrl);
-                                obj2.Add("ixreTorAuthUrl", IxreTorAuthUrl);
-                                obj2.Add("syberioAuthUrl", SyberioAuthUrl);
-                                obj2.Add("ossDownloadDomain", TkstglUrl + "/questionbankquestions/download");
-                                obj2.Add("cssFontFilePath", CssFontFilePath);
-                                obj2.Add("currentDirectory", Path.Combine(Environment.CurrentDirectory, "ref"));
-                                SendMassage(JsonConvert.SerializeObject(obj2));
-                                break;
-                            }
+                            case "ObtainLoginUser":
+                                {
+                                    if (!File.Exists(userInfoFile))
+                                    {
+                                        break;
+                                    }
+                                    string info = File.ReadAllText(userInfoFile, Encoding.UTF8);
+                                    Dictionary<string, string> obj2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(info);
+                                    obj2.Add("uploadFileUrl", TkstglUrl + "/questionbankquestion/upload");
+                                    obj2.Add("tkVstoDomain", TkVstoUrl);
+                                    obj2.Add("rzPTDomain", AuthUrl);
+                                    obj2.Add("ixreTorAuthUrl", IxreTorAuthUrl);
+                                    obj2.Add("syberioAuthUrl", SyberioAuthUrl);
+                                    obj2.Add("ossDownloadDomain", TkstglUrl + "/questionbankquestions/download");
+                                    obj2.Add("cssFontFilePath", CssFontFilePath);
+                                    obj2.Add("currentDirectory", Path.Combine(Environment.CurrentDirectory, "ref"));
+                                    SendMassage(JsonConvert.SerializeObject(obj2));
+                                    break;
+                                }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
                     }
                 }
             }
