@@ -65,10 +65,6 @@ namespace import_questions_c.cutting
             //删除临时文件夹文件
             cleanFiles(target);
 
-            // A hidden second Word instance is used to reopen each combined file, which keeps the
-            // user's own window untouched while bookmark positions are read.
-            Microsoft.Office.Interop.Word.Application docSplitApp = new Microsoft.Office.Interop.Word.Application();
-            docSplitApp.Visible = false;
             Microsoft.Office.Interop.Word.Document docSplit = null;
             object missingObj = System.Type.Missing;
             // The source is passed to Aspose as Word XML taken from the live document, so unsaved
@@ -80,6 +76,10 @@ namespace import_questions_c.cutting
             DocumentBuilder builder = new DocumentBuilder(doc);
             ms.Close();
 
+            // A hidden second Word instance is used to reopen each combined file, which keeps the
+            // user's own window untouched while bookmark positions are read.
+            Microsoft.Office.Interop.Word.Application docSplitApp = new Microsoft.Office.Interop.Word.Application();
+            docSplitApp.Visible = false;
             try
             {
                 foreach (PaperQuestion question in root.children)
@@ -507,12 +507,12 @@ namespace import_questions_c.cutting
                 // the matching question or subquestion.
                 string[] splits = name.Split('_');
                 PaperQuestion pq = question.isCurrentQuestion(splits[1]);
-                // A message is shown, but pq stays null, and the switch below then throws
-                // NullReferenceException.
+                // A bookmark that belongs to no question or subquestion is reported and skipped.
                 if (pq == null)
                 {
                     string msg = string.Format("试题{0} 无法正常处理。", question.name);
                     MessageBox.Show(msg, "错误");
+                    continue;
                 }
                 switch (splits[0])
                 {

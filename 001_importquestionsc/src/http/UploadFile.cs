@@ -101,19 +101,21 @@ namespace import_questions_c.http
 			try
 			{
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
-				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-				Stream st = response.GetResponseStream();
-				Stream so = new FileStream(filename, FileMode.Create);
-				byte[] by = new byte[1024];
-				int osize = st.Read(by, 0, (int)by.Length);
-				while (osize > 0)
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+				using (Stream st = response.GetResponseStream())
+				using (Stream so = new FileStream(filename, FileMode.Create))
 				{
-					so.Write(by, 0, osize);
-					osize = st.Read(by, 0, (int)by.Length);
+					byte[] by = new byte[1024];
+					int osize = st.Read(by, 0, (int)by.Length);
+					while (osize > 0)
+					{
+						so.Write(by, 0, osize);
+						osize = st.Read(by, 0, (int)by.Length);
+					}
+					so.Close();
+					st.Close();
+					response.Close();
 				}
-				so.Close();
-				st.Close();
-				response.Close();
 				request.Abort();
 				return true;
 			}
