@@ -7,10 +7,10 @@ namespace FenneNex
     [Export]
     public class MessageModel : INotifyPropertyChanged
     {
+        string _message;
         /// <summary>
         /// 消息内容
         /// </summary>
-        string _message;
         public string message
         {
             get { return _message; }
