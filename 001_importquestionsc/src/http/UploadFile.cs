@@ -112,9 +112,6 @@ namespace import_questions_c.http
 						so.Write(by, 0, osize);
 						osize = st.Read(by, 0, (int)by.Length);
 					}
-					so.Close();
-					st.Close();
-					response.Close();
 				}
 				request.Abort();
 				return true;

@@ -239,9 +239,6 @@ namespace FenneNex.main
                         so.Write(by, 0, osize);
                         osize = st.Read(by, 0, (int)by.Length);
                     }
-                    so.Close();
-                    st.Close();
-                    myrp.Close();
                 }
                 Myrq.Abort();
                 return true;
