@@ -147,6 +147,13 @@ namespace import_questions_c.cutting
                     dstDoc = dowloadLinkImage(dstDoc);
                     dstDoc.Save(tempFile);
 
+                    // The previous question's document is closed before the next one is opened.
+                    if (docSplit != null)
+                    {
+                        docSplit.Close(ref oMissing, ref oMissing, ref oMissing);
+                        docSplit = null;
+                    }
+
                     object readOnly = true;
                     object isVisible = false;
                     object fileName = tempFile;
@@ -156,8 +163,7 @@ namespace import_questions_c.cutting
                         ref missingObj, ref missingObj, ref missingObj, ref missingObj, ref missingObj,
                         ref missingObj, ref missingObj, ref isVisible, ref missingObj, ref missingObj,
                         ref missingObj, ref missingObj);
-                    // docSplit is reassigned each pass without closing the earlier one, so only
-                    // the last opened document is closed in the finally block.
+                    // Only the last opened document is left for the finally block to close.
                     recordRange(docSplit, question);
                 }
             }
