@@ -69,8 +69,7 @@ namespace FenneNex
             EOResponse response = this.Get(url);
             if(response.Status == 200)
             {
-                JObject json = JObject.Parse(response.Content);
-                return json;
+                return JObject.Parse(response.Content);
             }
             return null;
         }
@@ -92,12 +91,12 @@ namespace FenneNex
             {
                 e.Menu.Items.Clear();
                 MenuItem reloadButton = new MenuItem("刷新", 102);
-                MenuItem back_btn = new MenuItem("后退", 100);
+                MenuItem backButton = new MenuItem("后退", 100);
 
                 e.Menu.Items.Add(reloadButton);
                 if (pdfFlag == 1)
                 {
-                    e.Menu.Items.Add(back_btn);
+                    e.Menu.Items.Add(backButton);
                 }
             };
             webView.BeforeNavigate += (sender, e) =>
@@ -119,7 +118,7 @@ namespace FenneNex
             webView.NewWindow += (sender, e) =>
             {
                 MessageWindowOK winmessageBox = new MessageWindowOK("客户端不支持该操作，请你到web浏览器操作");
-                bool dualogResult = winmessageBox.ShowDialog().Value;
+                bool dialogResult = winmessageBox.ShowDialog().Value;
             };
 
             //文件下载地址控制和加载失败
@@ -144,8 +143,8 @@ namespace FenneNex
                     if (e.ErrorCode == ErrorCode.ERR_ABORTED || e.ErrorCode == ErrorCode.OK || e.ErrorCode == ErrorCode.LOAD_STARTED) return;
 
                     MessageWindowOK winmessageBox = new MessageWindowOK("装载失败！可能需要暂时关闭应用程序！");
-                    bool dualogResult = winmessageBox.ShowDialog().Value;
-                    if (dualogResult == true)
+                    bool dialogResult = winmessageBox.ShowDialog().Value;
+                    if (dialogResult == true)
                     {
                         Application.Current.MainWindow.Close();
                     }
@@ -380,8 +379,8 @@ namespace FenneNex
             if (!File.Exists(userInfoFile))
                 return ;
             string fileContent = File.ReadAllText(userInfoFile, System.Text.Encoding.UTF8);
-            Dictionary<string, string> keyMapping = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(fileContent);
-            _loginModel.UserName = keyMapping["username"];
+            Dictionary<string, string> userinfo = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(fileContent);
+            _loginModel.UserName = userinfo["username"];
         }
 
         private void SaveUserInfo()
@@ -390,8 +389,8 @@ namespace FenneNex
             userinfo.Add("username", _loginModel.UserName);
             userinfo.Add("isIxretorYonghu", _loginModel.IxretorYonghu);
             userinfo.Add("isSyberioYonghu", _loginModel.SyberioYonghu);
-            string keyMapping = Newtonsoft.Json.JsonConvert.SerializeObject(userinfo);
-            File.WriteAllText(userInfoFile, keyMapping, System.Text.Encoding.UTF8);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(userinfo);
+            File.WriteAllText(userInfoFile, json, System.Text.Encoding.UTF8);
         }
     }
 }

@@ -24,21 +24,21 @@ namespace FenneNex
         {
             (new Task(() =>
             {
-                var wsit = GetVersionInfo();
+                var versionInfo = GetVersionInfo();
 
-                if (wsit == null)
+                if (versionInfo == null)
                 {
                     return;
                 }
 
-                if (wsit.Version == appConfig.Version)
+                if (versionInfo.Version == appConfig.Version)
                 {
                     return;
                 }
 
-                MessageBox.Show("版本从" + appConfig.Version + "升级到" + wsit.Version);
+                MessageBox.Show("版本从" + appConfig.Version + "升级到" + versionInfo.Version);
 
-                StartUpdateProcess(appConfig.Version, wsit.Version, wsit.DownloadFile);
+                StartUpdateProcess(appConfig.Version, versionInfo.Version, versionInfo.DownloadFile);
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {

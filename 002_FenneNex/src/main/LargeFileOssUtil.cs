@@ -23,8 +23,7 @@ namespace FenneNex.main
 
         public static void processTimerFunc(Object source, ElapsedEventArgs e)
         {
-            int percent = 0;
-            percent = (int)(secCnt * 100 / (fileSizeEx * 3));
+            int percent = (int)(secCnt * 100 / (fileSizeEx * 3));
             if (percent >= 99)
             {
                 percent = 99;
@@ -82,7 +81,7 @@ namespace FenneNex.main
                 seqId = token;
                 String localToken = token;
 
-                Task mmt = new Task(() =>
+                Task uploadTask = new Task(() =>
                 {
                     try
                     {
@@ -133,7 +132,7 @@ namespace FenneNex.main
 
                 //VSTO点击上传按钮后，启动计时器
                 processTimer.Enabled = true;
-                mmt.Start();
+                uploadTask.Start();
             }
             catch (Exception ex)
             {

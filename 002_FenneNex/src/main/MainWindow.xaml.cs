@@ -25,14 +25,14 @@ namespace FenneNex
             InitializeComponent();
 
             MEFContainer.Inject(this);
-            mainService.Init(ExecuteScript, this.g_WebView2.WebView);
+            mainService.Init(ExecuteScript, this.webControl.WebView);
             Init();
         }
 
         private void Init()
         {
             this.DataContext = mainModel;
-            webView = this.g_WebView2.WebView;
+            webView = this.webControl.WebView;
             webView.Url = mainModel.HomePage;
             webView.RegisterJSExtensionFunction("_gotoClassroomPage", (JSValue[] args) =>
             {
@@ -71,8 +71,7 @@ namespace FenneNex
                 string fileUrl = args[0].Value.ToString();
                 string fileName = args[1].Value.ToString();
                 double fileSize = double.Parse(args[2].Value.ToString());
-                string policy = mainService.uploadLargeFile(webView, fileUrl, fileName, fileSize);
-                return policy;
+                return mainService.uploadLargeFile(webView, fileUrl, fileName, fileSize);
             });
         }
 

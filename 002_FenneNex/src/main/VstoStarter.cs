@@ -65,15 +65,13 @@ namespace FenneNex.main
                 isEdited = false;
                 if (preTime == 0)
                 {
-                    DateTime dt = DateTime.UtcNow;
-                    preTime = dt.ToFileTimeUtc();
+                    preTime = DateTime.UtcNow.ToFileTimeUtc();
                 }
                 else
                 {
                     long localTime = DateTime.UtcNow.ToFileTimeUtc();
-                    long seconds = (localTime - preTime) / 10000000;
-                    bool hasSingleUser = (seconds >= 6);
-                    if (!hasSingleUser)
+                    long seconds = (localTime - preTime) / TimeSpan.TicksPerSecond;
+                    if (seconds < 6)
                     {
                         return;
                     }
@@ -81,7 +79,7 @@ namespace FenneNex.main
                 }
 
                 //"{"paperId":104, "numberClientId":1, "authType":2, "userId":1, "clientType":2, "bankType":1, "drawType":2, "hashCode":"abcd1234"}"  
-                PARAMS = (String)(((object[])_event.Arguments)[0]);
+                PARAMS = (String)_event.Arguments[0];
                 Timer heartbeatTimer = new Timer(500);
                 heartbeatTimer.Elapsed += new ElapsedEventHandler(OriginalImportHeartbeat);
                 heartbeatTimer.AutoReset = false;
@@ -99,22 +97,20 @@ namespace FenneNex.main
                 isEdited = true;
                 if (preTime == 0)
                 {
-                    DateTime dt = DateTime.UtcNow;
-                    preTime = dt.ToFileTimeUtc();
+                    preTime = DateTime.UtcNow.ToFileTimeUtc();
                 }
                 else
                 {
                     long localTime = DateTime.UtcNow.ToFileTimeUtc();
-                    long seconds = (localTime - preTime) / 10000000;
-                    bool hasSingleUser = (seconds >= 6);
-                    if (!hasSingleUser)
+                    long seconds = (localTime - preTime) / TimeSpan.TicksPerSecond;
+                    if (seconds < 6)
                     {
                         return;
                     }
                     preTime = localTime;
                 }
 
-                PARAMS = (String)(((object[])_event.Arguments)[0]);
+                PARAMS = (String)_event.Arguments[0];
                 Timer heartbeatTimer = new Timer(500);
                 heartbeatTimer.Elapsed += new ElapsedEventHandler(EditSingleHeartbeat);
                 heartbeatTimer.AutoReset = false;
@@ -131,8 +127,7 @@ namespace FenneNex.main
 
         private static void OriginalImportHeartbeat(Object source, ElapsedEventArgs e)
         {
-            bool vstoActived = hasActive;
-            if (!vstoActived)
+            if (!hasActive)
             {
                 _webView.EvalScript("window.preRetryAsync();");
             }
@@ -140,8 +135,7 @@ namespace FenneNex.main
 
         private static void EditSingleHeartbeat(Object source, ElapsedEventArgs e)
         {
-            bool vstoActived = hasActive;
-            if (!vstoActived)
+            if (!hasActive)
             {
                 OnEditQuestion(PARAMS);
             }
@@ -179,8 +173,7 @@ namespace FenneNex.main
         private static void OnEditQuestion(string _params)
         {
             var j = new { docUrl = string.Empty };
-            string tmp = _params;
-            j = JsonConvert.DeserializeAnonymousType(tmp, j);
+            j = JsonConvert.DeserializeAnonymousType(_params, j);
 
             string dirPath = Path.Combine(Path.GetTempPath(), "import_questions_temp_document");
             if (!Directory.Exists(dirPath))
@@ -193,24 +186,24 @@ namespace FenneNex.main
             if (isSuc)
             {
                 var jt = new { singleQueId = 0, questionBankCmdId = 0, serverCmdVersion = 0, paperId = 0, batchQuestionBankQuestionCmdId = string.Empty, paperRecordId = 0, questionBankId = 0, groupId = 0, topicId = 0, subTopicId = 0, paperType = string.Empty, stemType = string.Empty, hashCode = string.Empty };
-                jt = JsonConvert.DeserializeAnonymousType(tmp, jt);
-                tmp = JsonConvert.SerializeObject(jt);
+                jt = JsonConvert.DeserializeAnonymousType(_params, jt);
+                _params = JsonConvert.SerializeObject(jt);
 
                 if (jt.paperType == "test")
                 {
-                    tmp = tmp.Replace(",\"paperType\":\"test\",", ",\"paperType\":2,");
+                    _params = _params.Replace(",\"paperType\":\"test\",", ",\"paperType\":2,");
                 }
                 else
                 {
-                    tmp = tmp.Replace(",\"paperType\":null,", ",\"paperType\":1,");
+                    _params = _params.Replace(",\"paperType\":null,", ",\"paperType\":1,");
                 }
 
-                tmp = ToWordArgument(tmp);
+                _params = ToWordArgument(_params);
 
                 Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.FileName = "WINWORD.EXE";
-                startInfo.Arguments = string.Format("/XX  /{0}  \"{1}\"", tmp, filePath);
+                startInfo.Arguments = string.Format("/XX  /{0}  \"{1}\"", _params, filePath);
                 process.StartInfo = startInfo;
                 process.Start();
             }
@@ -227,20 +220,20 @@ namespace FenneNex.main
         {
             try
             {
-                HttpWebRequest Myrq = (HttpWebRequest)WebRequest.Create(URL);
-                using (HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse())
-                using (Stream st = myrp.GetResponseStream())
-                using (Stream so = new FileStream(filename, FileMode.Create))
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream responseStream = response.GetResponseStream())
+                using (Stream fileStream = new FileStream(filename, FileMode.Create))
                 {
-                    byte[] by = new byte[1024];
-                    int osize = st.Read(by, 0, (int)by.Length);
-                    while (osize > 0)
+                    byte[] buffer = new byte[1024];
+                    int size = responseStream.Read(buffer, 0, buffer.Length);
+                    while (size > 0)
                     {
-                        so.Write(by, 0, osize);
-                        osize = st.Read(by, 0, (int)by.Length);
+                        fileStream.Write(buffer, 0, size);
+                        size = responseStream.Read(buffer, 0, buffer.Length);
                     }
                 }
-                Myrq.Abort();
+                request.Abort();
                 return true;
             }
             catch (Exception ex)
@@ -271,7 +264,7 @@ namespace FenneNex.main
         private static void RefreshViewHeartbeat(Object source, ElapsedEventArgs e)
         {
             long localTime = DateTime.UtcNow.ToFileTimeUtc();
-            long seconds = (localTime - VSTOActivedTime) / 10000000;
+            long seconds = (localTime - VSTOActivedTime) / TimeSpan.TicksPerSecond;
 
             if (VSTOActivedTime != 0 && seconds > 1)
             {
@@ -290,7 +283,7 @@ namespace FenneNex.main
             }
         }
 
-        public static void SendMassage(string message)
+        public static void SendMessage(string message)
         {
             byte[] buffer = Encoding.Unicode.GetBytes(message);
 
@@ -323,8 +316,7 @@ namespace FenneNex.main
                             case "VSTOActived":
                                 {
                                     hasActive = true;
-                                    DateTime dt = DateTime.UtcNow;
-                                    VSTOActivedTime = dt.ToFileTimeUtc();
+                                    VSTOActivedTime = DateTime.UtcNow.ToFileTimeUtc();
                                     break;
                                 }
                             case "ObtainLoginUser":
@@ -334,16 +326,16 @@ namespace FenneNex.main
                                         break;
                                     }
                                     string info = File.ReadAllText(userInfoFile, Encoding.UTF8);
-                                    Dictionary<string, string> obj2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(info);
-                                    obj2.Add("uploadFileUrl", TkstglUrl + "/questionbankquestion/upload");
-                                    obj2.Add("tkVstoDomain", TkVstoUrl);
-                                    obj2.Add("rzPTDomain", AuthUrl);
-                                    obj2.Add("ixreTorAuthUrl", IxreTorAuthUrl);
-                                    obj2.Add("syberioAuthUrl", SyberioAuthUrl);
-                                    obj2.Add("ossDownloadDomain", TkstglUrl + "/questionbankquestions/download");
-                                    obj2.Add("cssFontFilePath", CssFontFilePath);
-                                    obj2.Add("currentDirectory", Path.Combine(Environment.CurrentDirectory, "ref"));
-                                    SendMassage(JsonConvert.SerializeObject(obj2));
+                                    Dictionary<string, string> userInfo = JsonConvert.DeserializeObject<Dictionary<string, string>>(info);
+                                    userInfo.Add("uploadFileUrl", TkstglUrl + "/questionbankquestion/upload");
+                                    userInfo.Add("tkVstoDomain", TkVstoUrl);
+                                    userInfo.Add("rzPTDomain", AuthUrl);
+                                    userInfo.Add("ixreTorAuthUrl", IxreTorAuthUrl);
+                                    userInfo.Add("syberioAuthUrl", SyberioAuthUrl);
+                                    userInfo.Add("ossDownloadDomain", TkstglUrl + "/questionbankquestions/download");
+                                    userInfo.Add("cssFontFilePath", CssFontFilePath);
+                                    userInfo.Add("currentDirectory", Path.Combine(Environment.CurrentDirectory, "ref"));
+                                    SendMessage(JsonConvert.SerializeObject(userInfo));
                                     break;
                                 }
                         }
