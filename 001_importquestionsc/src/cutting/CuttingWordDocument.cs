@@ -108,9 +108,9 @@ namespace import_questions_c.cutting
                     dstBuilder.PageSetup.FooterDistance = ps.FooterDistance;
                     dstDoc.UpdatePageLayout();
 
-                    // doc2 is cloned after layout setup, so every extracted part starts with the
+                    // emptyDoc is cloned after layout setup, so every extracted part starts with the
                     // same page size and margins as the combined file.
-                    Aspose.Words.Document doc2 = dstDoc.Clone();  // 空文档, 只需要拥有颜色和样式
+                    Aspose.Words.Document emptyDoc = dstDoc.Clone();  // 空文档, 只需要拥有颜色和样式
                     string tempFile = Path.Combine(target, question.getName() + "_qa.docx");
                     // Parts are appended in question, answer, explanation order; the combined _qa
                     // file is that concatenation, and a part without a bookmark is simply left
@@ -118,33 +118,33 @@ namespace import_questions_c.cutting
                     if (question.bookmarkExists())
                     {
                         Microsoft.Office.Tools.Word.Bookmark bookmark = question.getBookmark();
-                        string step1File = Path.Combine(target, question.getName() + "_q.docx");
-                        Aspose.Words.Document doc1 = saveAsDocument(step1File, doc, doc2, bookmark);
+                        string questionFile = Path.Combine(target, question.getName() + "_q.docx");
+                        Aspose.Words.Document partDoc = saveAsDocument(questionFile, doc, emptyDoc, bookmark);
                         dstBuilder.MoveToDocumentEnd();
-                        dstBuilder.InsertDocument(doc1, ImportFormatMode.KeepSourceFormatting);
+                        dstBuilder.InsertDocument(partDoc, ImportFormatMode.KeepSourceFormatting);
                     }
 
                     if (question.answer.bookmarkExists())
                     {
                         Microsoft.Office.Tools.Word.Bookmark bookmark = question.answer.getBookmark();
-                        string step2File = Path.Combine(target, question.getName() + "_a.docx");
-                        Aspose.Words.Document doc1 = saveAsDocument(step2File, doc, doc2, bookmark);
+                        string answerFile = Path.Combine(target, question.getName() + "_a.docx");
+                        Aspose.Words.Document partDoc = saveAsDocument(answerFile, doc, emptyDoc, bookmark);
                         dstBuilder.MoveToDocumentEnd();
-                        dstBuilder.InsertDocument(doc1, ImportFormatMode.KeepSourceFormatting);
+                        dstBuilder.InsertDocument(partDoc, ImportFormatMode.KeepSourceFormatting);
                     }
 
                     if (question.explanations.bookmarkExists())
                     {
                         Microsoft.Office.Tools.Word.Bookmark bookmark = question.explanations.getBookmark();
-                        string step3File = Path.Combine(target, question.getName() + "_e.docx");
-                        Aspose.Words.Document doc1 = saveAsDocument(step3File, doc, doc2, bookmark);
+                        string explanationsFile = Path.Combine(target, question.getName() + "_e.docx");
+                        Aspose.Words.Document partDoc = saveAsDocument(explanationsFile, doc, emptyDoc, bookmark);
                         dstBuilder.MoveToDocumentEnd();
-                        dstBuilder.InsertDocument(doc1, ImportFormatMode.KeepSourceFormatting);
+                        dstBuilder.InsertDocument(partDoc, ImportFormatMode.KeepSourceFormatting);
                     }
 
                     // Parts were already cleared of linked images in saveAsDocument; this pass
                     // catches anything left in the combined file before saving.
-                    dstDoc = dowloadLinkImage(dstDoc);
+                    dstDoc = downloadLinkImage(dstDoc);
                     dstDoc.Save(tempFile);
 
                     // The previous question's document is closed before the next one is opened.
@@ -235,27 +235,22 @@ namespace import_questions_c.cutting
         /// </summary>
         private Aspose.Words.Document saveAsDocument(String fileName, Aspose.Words.Document doc, Aspose.Words.Document emptyDoc, Microsoft.Office.Tools.Word.Bookmark bookmark)
         {
-            DocumentBuilder builder = new DocumentBuilder(doc);
             Aspose.Words.Bookmark markStart = doc.Range.Bookmarks[bookmark.Name];
 
             // The true argument keeps the bookmark start and end nodes in the copied content.
             ArrayList nodes = import_questions_c.util.AsposeWordsUtil.ExtractContent(markStart.BookmarkStart, markStart.BookmarkEnd, true);
 
-            // This clone is replaced on the next line; GenerateDocument builds the result from
-            // emptyDoc itself.
-            Aspose.Words.Document doc2 = emptyDoc.Clone();
-
-            doc2 = import_questions_c.util.AsposeWordsUtil.GenerateDocument(doc, emptyDoc, nodes);
+            Aspose.Words.Document partDoc = import_questions_c.util.AsposeWordsUtil.GenerateDocument(doc, emptyDoc, nodes);
 
 
             //删除文件中标识图片的标记
-            deleteAllTags(doc2);
+            deleteAllTags(partDoc);
 
             //检查是否下载外链图片
-            doc2 = dowloadLinkImage(doc2);
+            partDoc = downloadLinkImage(partDoc);
 
-            doc2.Save(fileName);
-            return doc2;
+            partDoc.Save(fileName);
+            return partDoc;
         }
 
         /// <summary>
@@ -271,22 +266,22 @@ namespace import_questions_c.cutting
             {
                 if (question.bookmarkExists())
                 {
-                    string step1File = Path.Combine(target, question.getName() + "_q.docx");
-                    // The options passed here are not read by convertToHtml2; it builds its own
+                    string questionFile = Path.Combine(target, question.getName() + "_q.docx");
+                    // The options passed here are not read by convertFileToHtml; it builds its own
                     // Aspose.Words save options.
-                    convertToHtml2(step1File, options);
+                    convertFileToHtml(questionFile, options);
                 }
 
                 if (question.answer.bookmarkExists())
                 {
-                    string step2File = Path.Combine(target, question.getName() + "_a.docx");
-                    convertToHtml2(step2File, options);
+                    string answerFile = Path.Combine(target, question.getName() + "_a.docx");
+                    convertFileToHtml(answerFile, options);
                 }
 
                 if (question.explanations.bookmarkExists())
                 {
-                    string step3File = Path.Combine(target, question.getName() + "_e.docx");
-                    convertToHtml2(step3File, options);
+                    string explanationsFile = Path.Combine(target, question.getName() + "_e.docx");
+                    convertFileToHtml(explanationsFile, options);
                 }
             }
             logger.Info("convertToHtml end");
@@ -305,28 +300,28 @@ namespace import_questions_c.cutting
             {
                 if (question.bookmarkExists())
                 {
-                    string step1File = Path.Combine(target, question.getName() + "_q.docx");
-                    string step4File = Path.Combine(target, question.getName() + "_q.html");
-                    question.docUrl = uploadFile2(step1File);
-                    question.htmlDocUrl = uploadFile2(step4File);
+                    string questionFile = Path.Combine(target, question.getName() + "_q.docx");
+                    string questionHtmlFile = Path.Combine(target, question.getName() + "_q.html");
+                    question.docUrl = uploadSingleFile(questionFile);
+                    question.htmlDocUrl = uploadSingleFile(questionHtmlFile);
                 }
                 if (question.answer.bookmarkExists())
                 {
-                    string step2File = Path.Combine(target, question.getName() + "_a.docx");
-                    string step5File = Path.Combine(target, question.getName() + "_a.html");
-                    question.answer.docUrl = uploadFile2(step2File);
-                    question.answer.htmlDocUrl = uploadFile2(step5File);
+                    string answerFile = Path.Combine(target, question.getName() + "_a.docx");
+                    string answerHtmlFile = Path.Combine(target, question.getName() + "_a.html");
+                    question.answer.docUrl = uploadSingleFile(answerFile);
+                    question.answer.htmlDocUrl = uploadSingleFile(answerHtmlFile);
                 }
                 if (question.explanations.bookmarkExists())
                 {
-                    string step3File = Path.Combine(target, question.getName() + "_e.docx");
-                    string step6File = Path.Combine(target, question.getName() + "_e.html");
-                    question.explanations.docUrl = uploadFile2(step3File);
-                    question.explanations.htmlDocUrl = uploadFile2(step6File);
+                    string explanationsFile = Path.Combine(target, question.getName() + "_e.docx");
+                    string explanationsHtmlFile = Path.Combine(target, question.getName() + "_e.html");
+                    question.explanations.docUrl = uploadSingleFile(explanationsFile);
+                    question.explanations.htmlDocUrl = uploadSingleFile(explanationsHtmlFile);
                 }
 
-                string step7File = Path.Combine(target, question.getName() + "_qa.docx");
-                question.wholeDocUrl = uploadFile2(step7File);
+                string wholeFile = Path.Combine(target, question.getName() + "_qa.docx");
+                question.wholeDocUrl = uploadSingleFile(wholeFile);
             }
             logger.Info("uploadFile end");
         }
@@ -336,41 +331,36 @@ namespace import_questions_c.cutting
         /// </summary>
         /// <param name="tempFile"></param>
         /// <param name="options"></param>
-        private string convertToHtml2(string tempFile, HtmlSaveOptions options)
+        private string convertFileToHtml(string tempFile, HtmlSaveOptions options)
         {
             // 这个方法只把图片给上传了
             string htmlFileUrl = string.Empty;
-            MemoryStream ms = new MemoryStream();
-            string step4File = tempFile.Replace(".docx", ".html");
+            string htmlFile = tempFile.Replace(".docx", ".html");
             try
             {
                 Aspose.Words.Document internalDocument = new Aspose.Words.Document(tempFile);
 
-                Aspose.Words.Saving.HtmlSaveOptions internalImageSavingCallback = new Aspose.Words.Saving.HtmlSaveOptions();
+                Aspose.Words.Saving.HtmlSaveOptions htmlSaveOptions = new Aspose.Words.Saving.HtmlSaveOptions();
                 FileUploadHandler fileUploadHandler = new FileUploadHandler(tempFile);
                 // A random eight-hex-digit prefix, such as c_3f9a1b2c, keeps CSS class names from
                 // clashing when several parts' HTML share one page.
-                internalImageSavingCallback.CssClassNamePrefix = "c_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                internalImageSavingCallback.ImageSavingCallback = fileUploadHandler;
+                htmlSaveOptions.CssClassNamePrefix = "c_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                htmlSaveOptions.ImageSavingCallback = fileUploadHandler;
                 // Saving writes the image files next to the HTML and records their names through
                 // the callback; uploading has to wait until the save has finished.
-                internalDocument.Save(step4File, internalImageSavingCallback);
+                internalDocument.Save(htmlFile, htmlSaveOptions);
                 fileUploadHandler.UploadAllFiles();
-                fileUploadHandler.ChangeFileNameToUrl(step4File);
+                fileUploadHandler.ChangeFileNameToUrl(htmlFile);
             }
             catch (Exception ex)
             {
                 logger.Info(ex);
                 throw new ConvertDocxToHtmlException("convert docx to html exception");
             }
-            finally
-            {
-                ms.Close();
-            }
             return htmlFileUrl;
         }
 
-        private string uploadFile2(string fileName)
+        private string uploadSingleFile(string fileName)
         {
             string dfsUrl = string.Empty;
             try
@@ -378,7 +368,6 @@ namespace import_questions_c.cutting
                 //上传文件
                 String url = UdpClientHelper.udpInfoVO.uploadFileUrl;
 
-                NameValueCollection dataList = new NameValueCollection();
                 string result = UploadFile.uploadMultipart(url, fileName);
                 var data = new
                 {
@@ -414,7 +403,7 @@ namespace import_questions_c.cutting
                 CssClassNamesPrefix = "c_" + Guid.NewGuid().ToString("N").Substring(0, 8),
                 SplitIntoPages = false,
                 DocumentType = HtmlDocumentType.Html5,
-                CustomResourceSavingStrategy = Strategy_11_CUSTOM_SAVE_OF_FONTS_AND_IMAGES,
+                CustomResourceSavingStrategy = customSaveOfFontsAndImages,
             };
         }
 
@@ -422,14 +411,13 @@ namespace import_questions_c.cutting
         /// Uploads one resource during a PDF-to-HTML save and returns the URL the HTML should use
         /// in its place; any failure stops the whole save.
         /// </summary>
-        private static string Strategy_11_CUSTOM_SAVE_OF_FONTS_AND_IMAGES(SaveOptions.ResourceSavingInfo resourceSavingInfo)
+        private static string customSaveOfFontsAndImages(SaveOptions.ResourceSavingInfo resourceSavingInfo)
         {
             string dfsUrl = string.Empty;
             try
             {
                 //上传文件
                 String url = UdpClientHelper.udpInfoVO.uploadFileUrl;
-                NameValueCollection dataList = new NameValueCollection();
                 string result = UploadFile.uploadMultipart(url, resourceSavingInfo.ContentStream, resourceSavingInfo.SupposedFileName);
                 var data = new
                 {
@@ -567,11 +555,11 @@ namespace import_questions_c.cutting
         /// </summary>
         /// <param name="dstDoc"></param>
         /// <returns></returns>
-        private Aspose.Words.Document dowloadLinkImage(Aspose.Words.Document dstDoc)
+        private Aspose.Words.Document downloadLinkImage(Aspose.Words.Document dstDoc)
         {
             var builder = new DocumentBuilder(dstDoc);
             var shapes = dstDoc.GetChildNodes(NodeType.Shape, true);
-            bool mark = false;
+            bool linkFailed = false;
             foreach (Shape shape in shapes)
             {
                 if (shape.HasImage && shape.ImageData.IsLinkOnly)
@@ -591,12 +579,12 @@ namespace import_questions_c.cutting
                     }
                     catch (Exception)
                     {
-                        mark = true;
+                        linkFailed = true;
                     }
                 }
             }
 
-            if (mark)
+            if (linkFailed)
             {
                 MessageBox.Show("Word中含有的网络链接无法下载, 请删除无用链接.");
             }
@@ -647,7 +635,6 @@ namespace import_questions_c.cutting
                 {
                     //上传文件
                     String url = UdpClientHelper.udpInfoVO.uploadFileUrl;
-                    NameValueCollection dataList = new NameValueCollection();
                     string result = UploadFile.uploadMultipart(url, stream, fileName);
                     var data = new
                     {

@@ -53,8 +53,7 @@ namespace import_questions_c.http
 				content.Add(filecontent);
 				// The whole file is read into memory before posting, and the response body is
 				// returned whatever the HTTP status.
-				string result = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
-				return result;
+				return client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
 			}
 		}
 
@@ -68,8 +67,7 @@ namespace import_questions_c.http
 				filecontent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { FileName = fileName, Name = "file" };
 				filecontent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
 				content.Add(filecontent);
-				string result = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
-				return result;
+				return client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
 			}
 		}
 
@@ -87,8 +85,7 @@ namespace import_questions_c.http
 			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 			using (var streamReader = new StreamReader(response.GetResponseStream()))
 			{
-				var result = streamReader.ReadToEnd();
-				return result;
+				return streamReader.ReadToEnd();
 			}
 		}
 
@@ -102,15 +99,15 @@ namespace import_questions_c.http
 			{
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-				using (Stream st = response.GetResponseStream())
-				using (Stream so = new FileStream(filename, FileMode.Create))
+				using (Stream responseStream = response.GetResponseStream())
+				using (Stream fileStream = new FileStream(filename, FileMode.Create))
 				{
-					byte[] by = new byte[1024];
-					int osize = st.Read(by, 0, (int)by.Length);
-					while (osize > 0)
+					byte[] buffer = new byte[1024];
+					int size = responseStream.Read(buffer, 0, buffer.Length);
+					while (size > 0)
 					{
-						so.Write(by, 0, osize);
-						osize = st.Read(by, 0, (int)by.Length);
+						fileStream.Write(buffer, 0, size);
+						size = responseStream.Read(buffer, 0, buffer.Length);
 					}
 				}
 				request.Abort();
