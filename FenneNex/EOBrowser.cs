@@ -118,7 +118,7 @@ namespace FenneNex
             webView.NewWindow += (sender, e) =>
             {
                 MessageWindowOK winmessageBox = new MessageWindowOK("客户端不支持该操作，请你到web浏览器操作");
-                bool dialogResult = winmessageBox.ShowDialog().Value;
+                winmessageBox.ShowDialog();
             };
 
             //文件下载地址控制和加载失败

@@ -73,8 +73,8 @@ namespace FenneNex
                 xml = xml.Trim();
                 using (StringReader sr = new StringReader(xml))
                 {
-                    XmlSerializer xz = new XmlSerializer(typeof(VersionInfo));
-                    versionInfo = (VersionInfo)xz.Deserialize(sr);
+                    XmlSerializer serializer = new XmlSerializer(typeof(VersionInfo));
+                    versionInfo = (VersionInfo)serializer.Deserialize(sr);
                 }
             }
 

@@ -40,8 +40,7 @@ namespace FenneNex
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
             HelpMessageWindow messageWindow = new HelpMessageWindow("帮助");
-            // Value throws if ShowDialog returns null; the result is not used.
-            bool result = messageWindow.ShowDialog().Value;
+            messageWindow.ShowDialog();
         }
     }
 }

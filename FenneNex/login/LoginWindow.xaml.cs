@@ -109,7 +109,7 @@ namespace FenneNex
             }catch (Exception)
             {
                 MessageWindowOK winmessageBox = new MessageWindowOK("题库客户端已经打开，不支持同时打开多个客户端！");
-                bool dialogResult = winmessageBox.ShowDialog().Value;
+                winmessageBox.ShowDialog();
                 this.Close();
                 return;
             }

@@ -66,7 +66,6 @@ namespace FenneNex.main
 
             try
             {
-                String keyRet = "";
                 //获取sts信息
                 EOResponse response = eoBrowser.Get("http://sts.questionbank.example/wj-db-mst/mst/vod/sts?fileName=" + Uri.EscapeDataString(fileName));
                 JObject feed = JObject.Parse(response.Content);
@@ -89,7 +88,6 @@ namespace FenneNex.main
                         Console.WriteLine(" Start " + DateTime.Now.ToLocalTime());
                         OssClient client = new OssClient(endpoint, accessKeyId, accessKeySecret, token);
                         client.PutBigObject(bucketName, key, fileUrl, objectMeta, 5L * 1024 * 1024);
-                        keyRet = key;
                         Console.WriteLine(" End " + DateTime.Now.ToLocalTime());
 
                         if (localToken == seqId)
